@@ -1,0 +1,7 @@
+namespace Logger
+{
+    /// <summary>
+    /// Level names; ClassBasedLogger does not use them.
+    /// </summary>
+    public enum LogTypes { ERROR,INFO,DEBUG};
+}
