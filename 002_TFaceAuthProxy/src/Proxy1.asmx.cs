@@ -22,7 +22,7 @@ namespace TFaceAuthProxy
     [System.Web.Script.Services.ScriptService]
     public class Proxy : System.Web.Services.WebService
     {
-        static Logger.Logger log = new Logger.Logger(typeof(Proxy));
+        static Logger.ClassBasedLogger log = Logger.ClassBasedLogger.GetInstance(typeof(Proxy));
 
         /// <summary>
         /// Check FaceMatch Percentage using base64 Pic Image And PP Pic Image
