@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="src/Proxy1.asmx.cs" Class="TFaceAuthProxy.Proxy" %>
