@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using log4net;
 using log4net.Appender;
 using Logger;
@@ -40,6 +42,21 @@ namespace Tests
                 "FATAL " + name + " - fatal " })
                 Assert.Contains(line + id, text);
             Assert.Contains("System.InvalidOperationException: boom " + id, text);
+        }
+
+        [Fact]
+        public void ThreadsAskingForANewTypeAtOnceGetOneLogger()
+        {
+            foreach (Type type in typeof(Assert).Assembly.GetExportedTypes().Take(5))
+            {
+                Barrier start = new Barrier(4);
+                Task<ClassBasedLogger>[] got = Enumerable.Range(0, 4).Select(_ => Task.Factory.StartNew(() =>
+                {
+                    start.SignalAndWait();
+                    return ClassBasedLogger.GetInstance(type);
+                }, TaskCreationOptions.LongRunning)).ToArray();
+                Assert.All(got, one => Assert.Same(got[0].Result, one.Result));
+            }
         }
 
         [Fact]

@@ -35,11 +35,12 @@ namespace Logger
 
         public static ClassBasedLogger GetInstance(Type objType)
         {
-            // Check and add are not locked, so two threads asking for a new type at once can race
-            // on the dictionary.
-            if (!loggers.ContainsKey(objType))
-                loggers.Add(objType, new ClassBasedLogger(objType));
-            return loggers[objType];
+            lock (loggers)
+            {
+                if (!loggers.ContainsKey(objType))
+                    loggers.Add(objType, new ClassBasedLogger(objType));
+                return loggers[objType];
+            }
         }
 
         public string GetLogFileName()
