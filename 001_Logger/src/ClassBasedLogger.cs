@@ -144,8 +144,12 @@ namespace Logger
                     }
                     return encString;
                 }
-            }catch(Exception){}
-            // Blank input, or any failure in encryption, returns the message unchanged.
+            }catch(Exception ex){
+                // A failure in encryption is logged and gives nothing, never the plain message.
+                log.Error("Encryption failed", ex);
+                return string.Empty;
+            }
+            // Blank input returns the message unchanged.
             return message;
 
         }
