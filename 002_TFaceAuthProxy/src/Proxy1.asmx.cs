@@ -46,7 +46,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "VerifyFaceImages");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     snapdata = snapdata,
                     ppdata = ppdata,
@@ -59,8 +59,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -112,7 +112,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "VerifyFaceAuthWithEncoding");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     snapEncodedData = snapEncodedData,
                     snapDataUrl = snapDataUrl,
@@ -123,8 +123,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -167,7 +167,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "AddOrUpdateProfilePic");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     lanId = lanId,
                     profilePic = profilePic,
@@ -176,8 +176,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -220,15 +220,15 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "DeleteProfilePic");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     lanId = lanId
                 };
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -274,7 +274,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "InitiateEKYCRequest");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     sessionId=sessionId,
                     aadharImagePath = aadharImagePath,
@@ -284,8 +284,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -322,7 +322,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "ValidateFaceImages");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     sessionId = sessionId,
                     fileName = fileName
@@ -330,8 +330,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -368,15 +368,15 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "GetOCRDataFromImage");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     sessionId = sessionId
                 };
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
@@ -412,7 +412,7 @@ namespace TFaceAuthProxy
                 var client1 = new RestClient(url + "RegisterDataWithFace");
                 var request1 = new RestRequest(Method.POST);
 
-                var test = new
+                var requestBody = new
                 {
                     userName = userName,
                     firstName = firstName,
@@ -422,8 +422,8 @@ namespace TFaceAuthProxy
 
                 request1.AddHeader("cache-control", "no-cache");
                 request1.AddHeader("content-type", "application/json");
-                string testjs1 = JsonConvert.SerializeObject(test);
-                request1.AddParameter("application/json", testjs1, ParameterType.RequestBody);
+                string requestJson = JsonConvert.SerializeObject(requestBody);
+                request1.AddParameter("application/json", requestJson, ParameterType.RequestBody);
 
                 IRestResponse response1 = client1.Execute(request1);
 
